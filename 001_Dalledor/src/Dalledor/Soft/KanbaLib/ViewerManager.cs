@@ -123,22 +123,7 @@ namespace Dalledor.Soft.KanbaLib
 
             helper.OnThemeChanged(theme);
 
-            _searchWorker = createWorker(new DoWorkEventHandler(searchWorker_DoWork));
-            _searchWorker.RunWorkerAsync(new object[] { helper, theme });
-        }
-
-        void searchWorker_DoWork(object sender, DoWorkEventArgs e)
-        {
-            object[] args = (object[])e.Argument;
-            IViewHelper helper = (IViewHelper)args[0];
-            try
-            {
-                helper.SearchTopic((Theme)args[1], false, (BackgroundWorker)sender, e);
-            }
-            catch (Exception ex)
-            {
-                helper.SendMessage(ex);
-            }
+            _searchWorker = runWorker(helper, theme);
         }
 
         /// <summary>
@@ -156,22 +141,7 @@ namespace Dalledor.Soft.KanbaLib
 
             helper.OnTopicSelected(topic);
 
-            _topicWorker = createWorker(new DoWorkEventHandler(topicWorker_DoWork));
-            _topicWorker.RunWorkerAsync(new object[] { helper, topic });
-        }
-
-        void topicWorker_DoWork(object sender, DoWorkEventArgs e)
-        {
-            object[] args = (object[])e.Argument;
-            IViewHelper helper = (IViewHelper)args[0];
-            try
-            {
-                helper.ViewTopicDetail((Topic)args[1], (BackgroundWorker)sender, e);
-            }
-            catch (Exception ex)
-            {
-                helper.SendMessage(ex);
-            }
+            _topicWorker = runWorker(helper, topic);
         }
 
         /// <summary>
@@ -183,12 +153,33 @@ namespace Dalledor.Soft.KanbaLib
             if (_topicWorker != null) _topicWorker.CancelAsync();
         }
 
-        private BackgroundWorker createWorker(DoWorkEventHandler doWork)
+        /// <summary>
+        /// 在可取消的后台进程中读取版块（Theme）或帖子（Topic）
+        /// </summary>
+        private BackgroundWorker runWorker(IViewHelper helper, object target)
         {
             BackgroundWorker worker = new BackgroundWorker();
             worker.WorkerSupportsCancellation = true;
-            worker.DoWork += doWork;
+            worker.DoWork += new DoWorkEventHandler(worker_DoWork);
+            worker.RunWorkerAsync(new object[] { helper, target });
             return worker;
+        }
+
+        void worker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            object[] args = (object[])e.Argument;
+            IViewHelper helper = (IViewHelper)args[0];
+            try
+            {
+                if (args[1] is Theme)
+                    helper.SearchTopic((Theme)args[1], false, (BackgroundWorker)sender, e);
+                else
+                    helper.ViewTopicDetail((Topic)args[1], (BackgroundWorker)sender, e);
+            }
+            catch (Exception ex)
+            {
+                helper.SendMessage(ex);
+            }
         }
         #endregion
 
