@@ -330,7 +330,9 @@ namespace YueduViewer
             {
                 System.Threading.Thread.Sleep(TimeSpan.FromSeconds(2));
                 topic.Page.CurrentPage = topic.Page.NextPage;
+                // 最后一页读完时才报告完成，取消时不报告
                 ViewTopicDetail(topic, b, e);
+                return;
             }
 
             SendMessage("读取完毕!");

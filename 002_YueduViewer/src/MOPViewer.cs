@@ -64,11 +64,11 @@ namespace YueduViewer
             }
 
             // The list markup is cut at the last "<base target='right'>" marker, so only the part
-            // after it is parsed. If the marker is missing, LastIndexOf returns -1 and Substring
-            // throws.
+            // after it is parsed. If the marker is missing, the whole page is parsed.
             HtmlDocument hd = new HtmlDocument();
 
-            html = html.Substring(html.LastIndexOf("<base target='right'>"));
+            int baseIndex = html.LastIndexOf("<base target='right'>");
+            if (baseIndex >= 0) html = html.Substring(baseIndex);
             hd.LoadHtml(html);
 
             // Only links to the three thread kinds count as topics: readSub_, readQues_ and
@@ -192,10 +192,12 @@ namespace YueduViewer
             HtmlNodeCollection nodes = hd.DocumentNode.SelectNodes("//p[contains(@id,'id_topicreply')]");
             HtmlNodeCollection authornodes = hd.DocumentNode.SelectNodes("//a[contains(@onmouseover,'查看他的资料')]");
 
-            if (nodes == null || nodes.Count == 0)
+            if (contentnode == null && (nodes == null || nodes.Count == 0))
             {
                 return;
             }
+            //没有回复时只有主题帖
+            if (nodes == null) nodes = new HtmlNodeCollection(contentnode);
 
             // r starts at -1 so the first pass emits the opening post from span_Body. Replies then
             // take floors 2 and up, from FloorNo = r + 2.

@@ -254,7 +254,7 @@ namespace YueduViewer
                     {
                         // Only on the first page is the first block the original post. Its author
                         // and date come from the separate firstAuthor table.
-                        if (i == 0)//第一个表格内容都是楼主的
+                        if (i == 0 && pageNo == 1)//第一个表格内容都是楼主的
                         {
                             t.Content = _node.SelectNodes("div/div")[i].InnerHtml;
                             topic.Content = t.Content;
@@ -271,10 +271,11 @@ namespace YueduViewer
                         else
                         {
                             // From page 2 on, the leading block is not the original post, so the
-                            // table index is shifted down by one relative to i.
+                            // table index is shifted down by one relative to i; that block has no
+                            // author table.
                             int idx = pageNo > 1 ? i - 1 : i;
                             t.Content = _node.SelectNodes("div/div")[idx + 1].InnerHtml;
-                            fillTopicAuthorInfo(_node.SelectNodes("div/table")[idx], t);
+                            if (idx >= 0) fillTopicAuthorInfo(_node.SelectNodes("div/table")[idx], t);
                         }
                     }
                     catch
@@ -310,7 +311,9 @@ namespace YueduViewer
             if (topic.ViewLZ && topic.Page.NextPage != null)
             {
                 topic.Page.CurrentPage = topic.Page.NextPage;
+                // 最后一页读完时才报告完成，取消时不报告
                 ViewTopicDetail(topic, b, e);
+                return;
             }
             OnLoadTopicCompleted(topic);
         }

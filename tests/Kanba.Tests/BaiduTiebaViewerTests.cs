@@ -79,10 +79,13 @@ namespace Kanba.Tests
         {
             Topic topic = StandIn.Search(_helper, StandIn.BaiduBoard("看吧"))[0];
             topic.ViewLZ = true;
+            int completed = 0;
+            _helper.LoadTopicCompleted += new TopicEventHandler((sender, t) => completed++);
             List<Topic> replies = StandIn.View(_helper, topic);
 
             Assert.Equal(new List<int> { 1, 4, 7, 8, 11, 12, 15, 16 }, StandIn.Floors(replies));
             Assert.All(replies, p => Assert.Equal("Dalledor", p.Author));
+            Assert.Equal(1, completed);
         }
     }
 }

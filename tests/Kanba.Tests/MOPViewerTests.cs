@@ -53,6 +53,20 @@ namespace Kanba.Tests
         }
 
         [Fact]
+        public void TopicWithoutRepliesGivesItsOpeningPostAndCompletes()
+        {
+            Topic topic = search()[2];
+            int completed = 0;
+            _helper.LoadTopicCompleted += new TopicEventHandler((sender, t) => completed++);
+            List<Topic> replies = StandIn.View(_helper, topic);
+
+            Assert.Equal(new List<int> { 1 }, StandIn.Floors(replies));
+            Assert.Equal("新猫", replies[0].Author);
+            Assert.Equal("大家好。", replies[0].Content);
+            Assert.Equal(1, completed);
+        }
+
+        [Fact]
         public void ViewLZLoadsTheAuthorOnlyPage()
         {
             Topic topic = search()[0];

@@ -59,7 +59,9 @@ namespace Kanba.Tests
             replies = StandIn.ViewPage(_helper, topic, topic.Page.NextPage);
 
             Assert.Equal(new List<int> { 203, 204, 205, 206, 207, 208, 209, 210, 211, 212, 213 }, StandIn.Floors(replies));
+            Assert.Equal("第203楼的回复。", replies[0].Content.Trim());
             Assert.Equal("第204楼的回复。", replies[1].Content.Trim());
+            Assert.Equal("开个长帖，慢慢写。<br>第一段。", topic.Content.Trim());
             Assert.Equal("http://www.tianya.cn/publicforum/content/free/1/1580001.shtml", topic.Page.PreviousPage.PageUrl);
             Assert.Null(topic.Page.NextPage);
         }
