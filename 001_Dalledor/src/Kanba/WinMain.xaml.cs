@@ -53,6 +53,8 @@ namespace Dalledor.Soft.Kanba
         {
             inputHost.Content = App.Helper.InputControl;
             clearTopicList(null);
+            //帖子内容属于原来的插件
+            topicDetail.Visibility = Visibility.Collapsed;
         }
 
         void Helper_ThemeChanged(IViewHelper sender, Theme theme)

@@ -239,7 +239,7 @@ namespace Dalledor.Soft.Kanba
                     //消除图片下面的空行，得到
                     break;
                 case MenuItemCommandParameter.Refresh:
-                    LoadTopicDetail(_currentTopic);
+                    LoadTopicDetail(_currentTopic, _currentTopic.ViewLZ);
                     break;
                 case MenuItemCommandParameter.AddToFavorites:
                     //判断 已收藏中是否 已经存在，重复添加
@@ -319,8 +319,8 @@ namespace Dalledor.Soft.Kanba
             // UI thread.
             System.Threading.Thread.Sleep(300);
 
-            // The synthesizer is created once. If the named voice is missing, the method returns
-            // with _speechSynth already assigned, so the next attempt skips the voice check.
+            // The synthesizer is created once. If the named voice is missing, it is dropped, so the
+            // next attempt checks the voice again.
             if (_speechSynth == null)
             {
                 _speechSynth = new SpeechSynthesizer();
@@ -330,6 +330,7 @@ namespace Dalledor.Soft.Kanba
                 if (list.Where(p => p.VoiceInfo.Name == "Microsoft Lili").Count() == 0)
                 {
                     App.Helper.SendMessage("未找到中文语音，无法进行朗读！");
+                    _speechSynth = null;
                     return;
                 }
 
@@ -352,8 +353,9 @@ namespace Dalledor.Soft.Kanba
             //改变菜单项显示信息
             ConvertSpeechMenu(true);
 
-            // RunWorkerAsync throws if the worker is still busy from an earlier read.
-            _readBackWorker.RunWorkerAsync();
+            // RunWorkerAsync throws if the worker is still busy from an earlier read. The worker
+            // gets a copy of the replies, as the list belongs to the UI thread.
+            _readBackWorker.RunWorkerAsync(this.replyList.Items.OfType<Topic>().ToList());
         }
 
         void _readBackWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -364,20 +366,20 @@ namespace Dalledor.Soft.Kanba
         void _readBackWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             App.Helper.SendMessage("开始朗读");
-            this.readTopicContent();
+            this.readTopicContent((List<Topic>)e.Argument);
         }
 
         /// <summary>
-        /// Runs on the worker thread. It walks replyList.Items and speaks synchronously, so each
-        /// Speak call blocks until that reply is finished. Cancellation is checked only between
-        /// replies.
+        /// Runs on the worker thread. It walks the copy of replyList.Items and speaks
+        /// synchronously, so each Speak call blocks until that reply is finished. Cancellation is
+        /// checked only between replies.
         /// </summary>
-        private void readTopicContent()
+        private void readTopicContent(List<Topic> topics)
         {
             try
             {
                 HtmlDocument doc = new HtmlDocument();
-                foreach (Topic topic in this.replyList.Items)
+                foreach (Topic topic in topics)
                 {
                     if (_readBackWorker.CancellationPending)
                     {
@@ -442,7 +444,7 @@ namespace Dalledor.Soft.Kanba
             Topic topic = App.Helper.Forum.CurrentTopic;
             // The page URL is cleared before reloading in author-only mode, so the load does not
             // reuse the mixed-reply page address.
-            topic.Page.CurrentPage.PageUrl = null;
+            if (topic.Page != null) topic.Page.CurrentPage.PageUrl = null;
             this.replyList.Items.Clear();
             LoadTopicDetail(topic, true);
         }

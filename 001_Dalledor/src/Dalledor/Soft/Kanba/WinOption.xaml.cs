@@ -25,9 +25,9 @@ namespace Dalledor.Soft.Kanba
 		{
 			App.Viewer.Option.DisplayIP = chkDisplayIP.IsChecked;
 
-			// Throws if no skin is selected.
+			// With no skin selected the saved skin stays.
 			ListBoxItem item = (ListBoxItem)this.cmbSkins.SelectedItem;
-			appSettings.Skin = item.Tag as string;
+			if (item != null) appSettings.Skin = item.Tag as string;
 			appSettings.Save();
 
 			App.Viewer.Save();
@@ -81,7 +81,7 @@ namespace Dalledor.Soft.Kanba
 				if (appSettings.Skin.Equals(skinMenu.Tag))
 				{
 					cmbSkins.SelectedItem = skinMenu;
-					skinMenu.IsSelected = false;
+					skinMenu.IsSelected = true;
 				}
 			}
 		}
