@@ -102,7 +102,7 @@ namespace YueduViewer
 
             for (int i = 0; i < nodeList.Count; i++)
             {
-                HtmlNode tmp = nodeList[i];
+                HtmlNode row = nodeList[i];
                 Topic t = new Topic();
                 // FloorNo here is the row position on this page, starting at 1, not a global
                 // index.
@@ -111,13 +111,13 @@ namespace YueduViewer
                 {
                     // Counts that are not plain integers leave both fields at their defaults
                     // instead of dropping the row.
-                    t.ClickCount = int.Parse(tmp.SelectNodes("tr/td")[3].InnerText);
-                    t.ReplyCount = int.Parse(tmp.SelectNodes("tr/td")[4].InnerText);
+                    t.ClickCount = int.Parse(row.SelectNodes("tr/td")[3].InnerText);
+                    t.ReplyCount = int.Parse(row.SelectNodes("tr/td")[4].InnerText);
                 }
                 catch
                 {
                 }
-                string href = tmp.SelectSingleNode("tr/td[2]/a").GetAttributeValue("href", string.Empty);
+                string href = row.SelectSingleNode("tr/td[2]/a").GetAttributeValue("href", string.Empty);
                 if (string.IsNullOrEmpty(href))
                 {
                     // Rows without a link are skipped, but FloorNo was already taken from i, so
@@ -129,13 +129,13 @@ namespace YueduViewer
                 // slash.
                 t.ID = HTMLUtility.Instance.GetIntByStr(href.Substring(href.LastIndexOf('/')));
 
-                t.Title = HTMLUtility.Instance.filterHTMLTags(tmp.SelectSingleNode("tr/td[2]/a").InnerText);
-                t.Author = tmp.SelectNodes("tr/td")[2].InnerText;
+                t.Title = HTMLUtility.Instance.filterHTMLTags(row.SelectSingleNode("tr/td[2]/a").InnerText);
+                t.Author = row.SelectNodes("tr/td")[2].InnerText;
                 t.Theme = theme;
 
                 try
                 {
-                    string str = HTMLUtility.Instance.filterHTMLTags(tmp.SelectNodes("tr/td")[5].InnerText);
+                    string str = HTMLUtility.Instance.filterHTMLTags(row.SelectNodes("tr/td")[5].InnerText);
                     if (!string.IsNullOrEmpty(str))
                     {
                         t.LastReplyTime = str;
@@ -206,33 +206,33 @@ namespace YueduViewer
             doc.LoadHtml(content);
             HtmlNode _node = doc.DocumentNode.SelectSingleNode("//div[@id='pContentDiv']");
             if (_node == null) return;
-            HtmlDocument doc2 = new HtmlDocument();
+            HtmlDocument contentDoc = new HtmlDocument();
 
             // Each post is a table followed by loose HTML. Wrapping the text after every table in
             // a div makes the body reachable as div/div, paired with the author table before it.
             string strHtml = _node.OuterHtml.Replace("</table>", "</table><div>");
             strHtml = strHtml.Replace("<TABLE", "<table").Replace("<table", "</div><table");
-            doc2.LoadHtml(strHtml);
-            _node = doc2.DocumentNode;
+            contentDoc.LoadHtml(strHtml);
+            _node = contentDoc.DocumentNode;
             if (_node == null) return;
 
             // The floor count equals the number of post tables on the page.
             int floor = _node.SelectNodes("div/table").Count;
            
             //楼主内容
-            HtmlNode _node1 = doc.DocumentNode.SelectSingleNode("//table[@id='firstAuthor']");
+            HtmlNode firstAuthorNode = doc.DocumentNode.SelectSingleNode("//table[@id='firstAuthor']");
 
             //当前分页
             int pageNo = getPageNo(doc.DocumentNode.InnerHtml);
             setTopicPagingInfo(topic, doc.DocumentNode, pageNo);
 
-            int startFlow = 1;//起始楼数，1表示第一楼
+            int startFloor = 1;//起始楼数，1表示第一楼
             if (pageNo > 1)
             {
                 // From page 2 on, floor numbers start at (page-1)*201+2; for example, page 3
                 // starts at floor 404. The extra iteration covers the leading block that has no
                 // table.
-                startFlow = (pageNo - 1) * 201 + 2;
+                startFloor = (pageNo - 1) * 201 + 2;
                 floor = floor + 1;
             }
 
@@ -245,7 +245,7 @@ namespace YueduViewer
 
                     Topic t = new Topic();
                     t.ID = topic.ID;
-                    t.FloorNo = startFlow + i;
+                    t.FloorNo = startFloor + i;
                     t.Title = topic.Title;
 
 
@@ -261,8 +261,8 @@ namespace YueduViewer
                             //获取楼主用户名
                             try
                             {
-                                t.Author = _node1.SelectSingleNode("tr/td[2]/font/a").InnerText;
-                                t.PublishTime = getPublishTime(true, _node1.InnerText);
+                                t.Author = firstAuthorNode.SelectSingleNode("tr/td[2]/font/a").InnerText;
+                                t.PublishTime = getPublishTime(true, firstAuthorNode.InnerText);
                             }
                             catch
                             {
