@@ -203,9 +203,8 @@ namespace YueduViewer
 
                         OnLoadingTopic(top);
                     }
-                    catch (Exception ex)
+                    catch
                     {
-                        string s = ex.Message;
                     }
                 }//end loop
 
@@ -319,9 +318,8 @@ namespace YueduViewer
 
                     OnLoadingReplyTopic(_topic);
                 }
-                catch (Exception ex)
+                catch
                 {
-                    string s = ex.Message;
                 }
             }//end loop
 

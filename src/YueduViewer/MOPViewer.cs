@@ -363,9 +363,7 @@ namespace YueduViewer
             // The publish time is matched as 发帖时间: followed by an optional quote and yyyy-M-d
             // H:m:s. A miss makes DateTime.Parse throw to the caller.
             string regex = @"发帖时间:""?(?<firstTime>\d{1,4}-\d{1,2}-\d{1,2} \d{1,2}:\d{1,2}:\d{1,2})""?";
-            DateTime _dt = DateTime.Now;
-            _dt = DateTime.Parse(RegexFunc.GetRegexValue(content, regex, "firstTime"));
-            return _dt;
+            return DateTime.Parse(RegexFunc.GetRegexValue(content, regex, "firstTime"));
         }
 
         /// <summary>

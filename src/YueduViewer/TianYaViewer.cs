@@ -301,9 +301,8 @@ namespace YueduViewer
 
                     OnLoadingReplyTopic(t);
                 }
-                catch (Exception ex)
+                catch
                 {
-                    string msg = ex.Message;
                 }
             }
 
@@ -442,11 +441,9 @@ namespace YueduViewer
             {
                 pat = @"提交日期：""?(?<firstTime>\d{1,4}-\d{1,2}-\d{1,2} \d{1,2}:\d{1,2}:\d{1,2})""?";
             }
-            DateTime dt = DateTime.Now;
-            // DateTime.Now is always overwritten. When the pattern does not match, Parse of an
-            // empty string throws, and callers swallow the error.
-            dt = DateTime.Parse(getRegexValue(content, pat, "firstTime"));
-            return dt;
+            // When the pattern does not match, Parse of an empty string throws, and callers
+            // swallow the error.
+            return DateTime.Parse(getRegexValue(content, pat, "firstTime"));
         }
 
         /// <summary>
