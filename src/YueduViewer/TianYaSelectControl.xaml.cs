@@ -25,9 +25,9 @@ namespace YueduViewer
         {
             // Theme changes can arrive from a worker thread, so the combo update is posted to the
             // UI dispatcher at idle priority.
-            this.Dispatcher.BeginInvoke(DispatcherPriority.SystemIdle, new  NormalDelegate(topicSelected),theme);
+            this.Dispatcher.BeginInvoke(DispatcherPriority.SystemIdle, new  NormalDelegate(selectTheme),theme);
         }
-        private void topicSelected(object obj)
+        private void selectTheme(object obj)
         {
             // Selection matches by Url. A theme with a URL not in the list leaves nothing
             // selected.
