@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Threading;
-using Dalledor.Soft.Kanba;
 using Dalledor.Soft.Kanba.Properties;
 using Dalledor.Soft.KanbaLib;
 
