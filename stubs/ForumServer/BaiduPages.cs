@@ -32,14 +32,8 @@ namespace ForumServer
             }
             if (query["kw"] != null)
             {
-                // 没有的吧也是一个没有帖子的列表
                 Board board = data.Baidu.Find(p => p.Name == query["kw"]);
-                if (board == null)
-                {
-                    board = new Board();
-                    board.Name = query["kw"];
-                    board.Topics = new List<ForumTopic>();
-                }
+                if (board == null) return null;
                 return listPage(board, pn);
             }
             return null;
